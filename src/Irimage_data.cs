@@ -1384,12 +1384,9 @@ namespace IRMeterLibrary
             switch (templibtype)
             {
                 case 0:
+                    if (fileHandle != 0) temp = FPGAFuntionClass.getSpotTemp_para(fileHandle, ad, emiss, dist, offset, env, humid, reflec);
                     if (enableIrMapTemp)
                         temp = FPGAFuntionClass.getIrMapTemp(fileHandle, temp);
-                    else
-                    {
-                        if (fileHandle != 0) temp = FPGAFuntionClass.getSpotTemp_para(fileHandle, ad, emiss, dist, offset, env, humid, reflec);
-                    }
 
                     break;
                 case 1:
