@@ -1013,7 +1013,8 @@ namespace IRMeterLibrary
         public int AdToBmp(byte[] irdata)
         {
             this.irAdBytes = irdata;
-            return AdToBmp(colortype, 0, 0);
+            adList.Clear();
+            return RefreshBitmap();
         }
        
         private int  AdToBmp(int colortype, int level, int span)
