@@ -543,6 +543,7 @@ namespace IRMeterLibrary
                     if (dbytes != null)
                     {
                         this.irAdBytes = dbytes;
+                        adList.Clear();
 
                         if (!irFileInfo.isClose)
                         {
