@@ -75,7 +75,7 @@ namespace IRMeterLibrary.Tests
         /// <summary>
         /// 写文件：块类型与数据交替给出，后接类型表和文件头
         /// </summary>
-        public static string Write(string path, params object[] blocks)
+        public static string Write(string path, ushort width, ushort height, params object[] blocks)
         {
             MemoryStream stream = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(stream);
@@ -90,7 +90,7 @@ namespace IRMeterLibrary.Tests
                 writer.Write(value);
             writer.Write(Encoding.ASCII.GetBytes("IR160".PadRight(16, '\0')));
             writer.Write(table.Count / 3);
-            foreach (ushort size in new ushort[] { Width, Height, Width, Height, 0, 0 })
+            foreach (ushort size in new ushort[] { width, height, width, height, 0, 0 })
                 writer.Write(size);
             File.WriteAllBytes(path, stream.ToArray());
             return path;
@@ -103,7 +103,7 @@ namespace IRMeterLibrary.Tests
         {
             List<object> blocks = new List<object> { 0, Area(Header(), 1792, Frame(0)) };
             blocks.AddRange(moreBlocks);
-            return Write(TempPath(".hir"), blocks.ToArray());
+            return Write(TempPath(".hir"), Width, Height, blocks.ToArray());
         }
     }
 }

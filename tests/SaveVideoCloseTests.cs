@@ -41,7 +41,7 @@ namespace IRMeterLibrary.Tests
             ushort[][] data = new ushort[frames][];
             for (int i = 0; i < frames; i++)
                 data[i] = HirFile.Frame(5 * i);
-            return HirFile.Write(HirFile.TempPath(".hir"), 100, HirFile.Area(head, 2048, data));
+            return HirFile.Write(HirFile.TempPath(".hir"), HirFile.Width, HirFile.Height, 100, HirFile.Area(head, 2048, data));
         }
 
         [Fact]

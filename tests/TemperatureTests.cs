@@ -57,7 +57,7 @@ namespace IRMeterLibrary.Tests
             ushort[] frame = new ushort[HirFile.Width * HirFile.Height];
             for (int i = 0; i < frame.Length; i++)
                 frame[i] = (ushort)(i < 3 ? 800 : 500);
-            Irimage_data image = Open(false, HirFile.Write(HirFile.TempPath(".hir"), 0, HirFile.Area(HirFile.Header(), 1792, frame)));
+            Irimage_data image = Open(false, HirFile.Write(HirFile.TempPath(".hir"), HirFile.Width, HirFile.Height, 0, HirFile.Area(HirFile.Header(), 1792, frame)));
 
             Dictionary<string, int> list = image.AdTempList;
 
