@@ -116,6 +116,7 @@ namespace IRMeterLibrary
         private bool enableIrMapTemp;
         private LockBitmap lockBitmap;
         private byte[] irAdBytes;
+        private object refreshLock = new object();//刷新图像与帧数据的锁
 
         /// <summary>
         /// IR160文件头对象
@@ -542,8 +543,11 @@ namespace IRMeterLibrary
                     ivdindex++;
                     if (dbytes != null)
                     {
-                        this.irAdBytes = dbytes;
-                        adList.Clear();
+                        lock (refreshLock)
+                        {
+                            this.irAdBytes = dbytes;
+                            adList.Clear();
+                        }
 
                         if (!irFileInfo.isClose)
                         {
@@ -686,8 +690,11 @@ namespace IRMeterLibrary
         {
             if (obj != null)
             {
-                obj.Index = equalList.Count;
-                equalList.Add(obj);
+                lock (refreshLock)
+                {
+                    obj.Index = equalList.Count;
+                    equalList.Add(obj);
+                }
                 UpataEqualTemp();
             }
         }
@@ -1013,15 +1020,20 @@ namespace IRMeterLibrary
         /// <returns></returns>
         public int AdToBmp(byte[] irdata)
         {
-            this.irAdBytes = irdata;
-            adList.Clear();
+            lock (refreshLock)
+            {
+                this.irAdBytes = irdata;
+                adList.Clear();
+            }
             return RefreshBitmap();
         }
        
         private int  AdToBmp(int colortype, int level, int span)
         {
-
-            return AdToBmp(irAdBytes, colortype, level, span);
+            lock (refreshLock)
+            {
+                return AdToBmp(irAdBytes, colortype, level, span);
+            }
         }
 
         private int AdToBmp(byte[] imagebytes, int colortype, int level, int span)
@@ -1701,19 +1713,23 @@ namespace IRMeterLibrary
             {
                 isok = FPGAFuntionClass.FPGA_close(fileHandle);
             }
-            if (irImage != null) irImage.Dispose();
-            if (visibleImage != null) visibleImage.Dispose();
-            irImage = null;
-            visibleImage = null;
-            if (irFileInfo != null) irFileInfo.CloseFile();
-            if (enableIrMapTemp) FPGAFuntionClass.CloseIrMap(fileHandle);
-            adList.Clear();
-            audioFile = null;
-            userByres = null;
-            this.selectcolortpye = null;
-            listADN.Clear();
-            adTempList.Clear();
-            this.multimeter = null;
+            lock (refreshLock)
+            {
+                if (irImage != null) irImage.Dispose();
+                if (visibleImage != null) visibleImage.Dispose();
+                irImage = null;
+                visibleImage = null;
+                if (irFileInfo != null) irFileInfo.CloseFile();
+                if (enableIrMapTemp) FPGAFuntionClass.CloseIrMap(fileHandle);
+                adList.Clear();
+                audioFile = null;
+                userByres = null;
+                this.selectcolortpye = null;
+                listADN.Clear();
+                adTempList.Clear();
+                this.multimeter = null;
+                irAdBytes = null;
+            }
             return isok;
         }
 

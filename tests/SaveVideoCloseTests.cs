@@ -32,16 +32,20 @@ namespace IRMeterLibrary.Tests
             Assert.Equal(1.5f, saved.IrParaSetupAll().Offset);
         }
 
-        private static string Video(int frames)
+        private static string Video(int frames, int fps, ushort width, ushort height)
         {
             IR160struct.IR_Video_Header head = new IR160struct.IR_Video_Header();
-            head.Fps = 5;
+            head.Fps = fps;
             head.VideoLength = frames;
             head.image_Para_T.IR_Header = HirFile.Header();
             ushort[][] data = new ushort[frames][];
             for (int i = 0; i < frames; i++)
-                data[i] = HirFile.Frame(5 * i);
-            return HirFile.Write(HirFile.TempPath(".hir"), HirFile.Width, HirFile.Height, 100, HirFile.Area(head, 2048, data));
+            {
+                data[i] = new ushort[width * height];
+                for (int j = 0; j < data[i].Length; j++)
+                    data[i][j] = (ushort)(HirFile.Level + 5 * i + j % HirFile.Span);
+            }
+            return HirFile.Write(HirFile.TempPath(".hir"), width, height, 100, HirFile.Area(head, 2048, data));
         }
 
         [Fact]
@@ -57,11 +61,32 @@ namespace IRMeterLibrary.Tests
             image.IrVideoProgressUpdata += (name, time, count) => seconds.Add(time);
             image.IrVideoStopEnvnt += name => stopped.Set();
 
-            Assert.True(image.OpenImage(Video(5)));
+            Assert.True(image.OpenImage(Video(5, 5, HirFile.Width, HirFile.Height)));
             Assert.True(stopped.WaitOne(10000));
             Assert.True(started);
             Assert.Equal(new List<int> { 400, 405, 410, 415, 420 }, shown);
             Assert.Equal(new List<int> { 1 }, seconds);
+        }
+
+        [Fact]
+        public void LevelSpanIsothermsAndCloseFromAnotherThreadWhilePlaying()
+        {
+            string path = Video(40, 100, 160, 120);
+            for (int tries = 0; tries < 20; tries++)
+            {
+                Irimage_data image = new Irimage_data();
+                ManualResetEvent stopped = new ManualResetEvent(false);
+                image.IrVideoStopEnvnt += name => stopped.Set();
+
+                Assert.True(image.OpenImage(path));
+                for (int span = 100; span < 110 + 3 * tries; span++)
+                {
+                    image.SetLevel_Span(HirFile.Level, span);
+                    if (span % 10 == 0) image.AddEqualTemp(new EqualTempObj());
+                }
+                image.CloseImage();
+                Assert.True(stopped.WaitOne(10000));
+            }
         }
 
         [Fact]
@@ -74,7 +99,7 @@ namespace IRMeterLibrary.Tests
             image.IrVideoProgressUpdata += (name, time, count) => image.CloseImage();
             image.IrVideoStopEnvnt += name => stopped.Set();
 
-            Assert.True(image.OpenImage(Video(15)));
+            Assert.True(image.OpenImage(Video(15, 5, HirFile.Width, HirFile.Height)));
             Assert.True(stopped.WaitOne(10000));
             Assert.Equal(5, shown);
         }
