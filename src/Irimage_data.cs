@@ -799,7 +799,7 @@ namespace IRMeterLibrary
         /// <returns></returns>
         public void SetLevel_Span(float minTemp, float maxTemp)
         {
-            if (minTemp != 0 && maxTemp != 0)
+            if (minTemp != 0 || maxTemp != 0)
             {
                 this.levelSpanMaxTemp = maxTemp;
                 this.levelSpanMinTemp = minTemp;

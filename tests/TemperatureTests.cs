@@ -101,7 +101,7 @@ namespace IRMeterLibrary.Tests
             Assert.Equal(40f, image.LevelSpanMinTemp);
             Assert.Equal(80f, eventMax);
 
-            image.SetLevel_Span(0f, 80f);
+            image.SetLevel_Span(0f, 0f);
             Assert.Equal(0, image.UserLevel);
             Assert.Equal(0, image.UserSpan);
             Assert.Equal(image.getSpotTemp(HirFile.Level + HirFile.Span), image.LevelSpanMaxTemp);
