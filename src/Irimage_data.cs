@@ -1742,7 +1742,7 @@ namespace IRMeterLibrary
         {
             MemoryStream ms = new MemoryStream();
             bmp.Save(ms, ImageFormat.Jpeg);
-            byte[] bytes = ms.GetBuffer();
+            byte[] bytes = ms.ToArray();
             ms.Close();
             return bytes;
         }
