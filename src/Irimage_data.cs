@@ -457,7 +457,7 @@ namespace IRMeterLibrary
                        
                         case 8:
                             //可见光图像数据
-                           Bitmap rgbImg= DealVisibleLightImage(datatype.pointer, datatype.length);
+                            visibleImage = DealVisibleLightImage(datatype.pointer, datatype.length);
                             break;
                         case 9:
                             //可见光文件，需要转换
