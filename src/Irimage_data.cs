@@ -171,6 +171,7 @@ namespace IRMeterLibrary
             {
                 if (adTempList.Count == 0)
                 {
+                    maxTempcount = 0;
                     Dictionary<float, int> tempList = new Dictionary<float, int>();
                     foreach (KeyValuePair<int, int> adn in listADN)
                     {
