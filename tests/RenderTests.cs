@@ -56,12 +56,12 @@ namespace IRMeterLibrary.Tests
             Assert.True(image.OpenImage(HirFile.Image()));
             byte[] frame = new byte[HirFile.Width * HirFile.Height * 2];
             for (int i = 0; i < HirFile.Width * HirFile.Height; i++)
-                BitConverter.GetBytes((ushort)(i < HirFile.Width ? 870 : 400)).CopyTo(frame, i * 2);
+                BitConverter.GetBytes((ushort)(i < HirFile.Width ? HirFile.Level + HirFile.Span : HirFile.Level)).CopyTo(frame, i * 2);
 
             image.AdToBmp(frame);
 
-            Assert.Equal(870, image.PointToAD(0, 0));
-            Assert.Equal(400, image.PointToAD(7, 5));
+            Assert.Equal(HirFile.Level + HirFile.Span, image.PointToAD(0, 0));
+            Assert.Equal(HirFile.Level, image.PointToAD(7, 5));
             Assert.Equal(PaletteColor(image.ColorArray, 255), image.IrImage.GetPixel(0, 0).ToArgb());
             Assert.Equal(PaletteColor(image.ColorArray, 0), image.IrImage.GetPixel(7, 5).ToArgb());
         }

@@ -44,9 +44,9 @@ namespace IRMeterLibrary.Tests
             Assert.Equal(image.getSpotTemp(616), rect.AvgTemp);
             Assert.Equal(new PointF(3, 4), rect.MaxTempPoint);
             Assert.Equal(new PointF(1, 1), rect.MinTempPoint);
-            Assert.Equal(image.getSpotTemp(870), image.RectMaxTemp);
+            Assert.Equal(image.getSpotTemp(HirFile.Level + HirFile.Span), image.RectMaxTemp);
             Assert.Equal(new Point(7, 5), image.RectMaxTempPoint);
-            Assert.Equal(image.getSpotTemp(400), image.RectMinTemp);
+            Assert.Equal(image.getSpotTemp(HirFile.Level), image.RectMinTemp);
             Assert.Equal(new Point(0, 0), image.RectMinTempPoint);
             Assert.Equal(image.getPointTemp(4, 3), image.RectMidTemp);
         }
