@@ -558,7 +558,7 @@ namespace IRMeterLibrary
                             {
                                 if (IrVideoProgressUpdata != null)
                                 {
-                                    IrVideoProgressUpdata(filename, (int)(ivdindex / fps), (int)vtime);
+                                    IrVideoProgressUpdata(filename, (int)(ivdindex / fps), vtime);
                                 }
                             }
                             if (needSleep > 0) Thread.Sleep(needSleep);
@@ -586,9 +586,9 @@ namespace IRMeterLibrary
                 {
                     for (int i = 0; i < width; i++)
                     {
-                        int y = (0xff & ((int)data[j * width + i]));
-                        int v = (0xff & ((int)data[frameSize + (j >> 1) * width + (i & ~1)]));
-                        int u = (0xff & ((int)data[frameSize + (j >> 1) * width + (i & ~1) + 1]));
+                        int y = (0xff & data[j * width + i]);
+                        int v = (0xff & data[frameSize + (j >> 1) * width + (i & ~1)]);
+                        int u = (0xff & data[frameSize + (j >> 1) * width + (i & ~1) + 1]);
                         y = y < 16 ? 16 : y;
 
                         int r = (int)Math.Round(1.164f * (y - 16) + 1.596f * (u - 128));
